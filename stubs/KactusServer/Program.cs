@@ -52,7 +52,7 @@ namespace KactusServer
             Console.WriteLine(nombre + " [" + servidor.Usuario + "] (" + string.Join(", ", entradas) + ")");
             if (servidor.Usuario == null && nombre != "ProgramLogin")
             {
-                throw new FaultException("Sesion sin ingreso: llame primero a ProgramLogin");
+                return Falla(request, "Sesion sin ingreso: llame primero a ProgramLogin");
             }
             object resultado;
             try
@@ -61,7 +61,7 @@ namespace KactusServer
             }
             catch (TargetInvocationException e)
             {
-                throw e.InnerException;
+                return Falla(request, e.InnerException.Message);
             }
             MemoryStream cuerpo = new MemoryStream();
             XmlDictionaryWriter escritor = XmlDictionaryWriter.CreateTextWriter(cuerpo);
@@ -82,6 +82,12 @@ namespace KactusServer
             cuerpo.Position = 0;
             XmlDictionaryReader respuesta = XmlDictionaryReader.CreateTextReader(cuerpo, XmlDictionaryReaderQuotas.Max);
             return Message.CreateMessage(request.Version, accion + "Response", respuesta);
+        }
+
+        private static Message Falla(Message request, string texto)
+        {
+            MessageFault falla = MessageFault.CreateFault(FaultCode.CreateSenderFaultCode(null), texto);
+            return Message.CreateMessage(request.Version, falla, "http://www.w3.org/2005/08/addressing/soap/fault");
         }
 
         private static Type ParteTipo(Type tipo)
