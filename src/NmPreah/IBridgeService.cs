@@ -20,6 +20,7 @@ namespace KNmPreahBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [System.ServiceModel.OperationContract(Action = "http://kactus/IKNmPreahWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmPreahWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
 
         
