@@ -43,7 +43,7 @@ namespace KNmPreahBD.Tests
             inicio.RedirectStandardError = true;
             proceso = Process.Start(inicio);
             ManualResetEventSlim escuchando = new ManualResetEventSlim();
-            proceso.OutputDataReceived += (sender, e) =>
+            DataReceivedEventHandler leer = (sender, e) =>
             {
                 if (e.Data == null)
                 {
@@ -58,6 +58,8 @@ namespace KNmPreahBD.Tests
                     escuchando.Set();
                 }
             };
+            proceso.OutputDataReceived += leer;
+            proceso.ErrorDataReceived += leer;
             proceso.BeginOutputReadLine();
             proceso.BeginErrorReadLine();
             if (!escuchando.Wait(TimeSpan.FromSeconds(60)))
