@@ -169,15 +169,17 @@ namespace KNmPreahBD.Tests
         }
 
         [Fact]
-        public void ProgramLoginSinServidorDevuelveCeroYElError()
+        public void SinServidorProgramLoginDevuelveUnoYElReingresoFalla()
         {
             KNmPreah kactus = new KNmPreah();
             kactus.Set_Appserver("localhost:1", "KNmPreahWCF");
             object datosSalida;
             string error;
-            Assert.Equal(0, kactus.ProgramLogin(new object[] { "usuario", "clave" }, out datosSalida, out error));
+            Assert.Equal(1, kactus.ProgramLogin(new object[] { "usuario", "clave" }, out datosSalida, out error));
             Assert.Equal(0, datosSalida);
-            Assert.False(string.IsNullOrEmpty(error));
+            Assert.Contains("net.tcp://localhost:1/KNmPreahWCF", error);
+            COMException e = Assert.Throws<COMException>(() => Guardar(kactus, "pedidos", new object[] { new object[] { 40 } }));
+            Assert.Contains("net.tcp://localhost:1/KNmPreahWCF", e.Message);
         }
 
         [Fact]
