@@ -21,7 +21,7 @@ namespace KNmPreahBD
         {
             try
             {
-                object ApplyP = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); ;
+                object ApplyP = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ApplyP == null)
                 {
                     return DBNull.Value;
@@ -39,7 +39,7 @@ namespace KNmPreahBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object ApplyP = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); ;
+                object ApplyP = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ApplyP == null)
                 {
                     return DBNull.Value;
@@ -52,7 +52,7 @@ namespace KNmPreahBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object ApplyP = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); ;
+                object ApplyP = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ApplyP == null)
                 {
                     return DBNull.Value;
