@@ -80,7 +80,7 @@ namespace KNmPreahBD
                 Params = "";
             }
             object[] ArrParams;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 ArrParams = ((object[])Params);
             }
