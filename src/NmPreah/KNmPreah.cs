@@ -426,9 +426,7 @@ namespace KNmPreahBD
             try
             {
                 object[] v_pDataIN = (object[])pDataIN;
-                int v = com.GenerarRMT(v_pDataIN);
-                return v;
-
+                return com.GenerarRMT(v_pDataIN);
             }
             catch (FaultException e)
             {
