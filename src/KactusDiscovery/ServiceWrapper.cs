@@ -7,9 +7,9 @@ namespace KactusDiscovery
     {
         private readonly ChannelFactory<T> factory;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStServicio)
         {
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + "/" + valueB);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + pStServidor + "/" + pStServicio);
             factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
         }
 
